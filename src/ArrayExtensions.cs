@@ -13,9 +13,9 @@ namespace Brivatia
         {
             for (int i = 0; i < array.Length; ++i)
             {
-                // The call is made on the element, so a null element of a reference type throws.
-                // Value types are compared through Equals(object).
-                if (array[i].Equals(needle))
+                // The static Equals passes over a null element or needle. Value types are compared
+                // through Equals(object).
+                if (Equals(array[i], needle))
                 {
                     return i;
                 }

@@ -88,16 +88,19 @@ namespace Brivatia
 
             float3x3 rotationMatrix;
             // When the normal is nearly parallel to forward, crossing with forward would be
-            // unstable, so right is used as the reference axis instead.
+            // unstable, so right is used as the reference axis instead. Either way the three
+            // axes are at right angles and x cross y gives z, so the matrix is a rotation.
             if(abs(dot(normal, _forward)) > 0.98f)
             {
                 // Columns are (x axis, y axis, z axis), with the plane normal as the local up
                 // axis.
-                rotationMatrix = new float3x3(cross(normal, _forward), normal, _forward);
+                float3 forward = normalize(cross(_right, normal));
+                rotationMatrix = new float3x3(cross(normal, forward), normal, forward);
             }
             else
             {
-                rotationMatrix = new float3x3(_right, normal, cross(normal, _right));
+                float3 right = normalize(cross(normal, _forward));
+                rotationMatrix = new float3x3(right, normal, cross(right, normal));
             }
             
             return new RigidTransform(rotationMatrix, relativePointOnPlane);

@@ -123,8 +123,8 @@ namespace Brivatia
         [BurstCompile]
         public static float3 ClosestPointOnTriangle(float3 triangleP0, float3 triangleP1, float3 triangleP2, float3 point)
         {
-            // The plane normal is flipped to have non-negative y, so the inside test below depends
-            // on the winding only through that normal.
+            // The plane normal is flipped to have non-negative y; the inside test below uses the
+            // winding's own normal instead, so either winding works.
             BurstPlane plane = new BurstPlane(triangleP0, triangleP1, triangleP2); // Get the plane triangle is on
             float3 closestPointOnPlane = plane.ClosestPointOnPlane(point); // Find the nearest point on the plane
             return ClosestPointOnTriangleCoplanar(triangleP0, triangleP1, triangleP2, plane, closestPointOnPlane); // Do the coplanar check
@@ -138,8 +138,9 @@ namespace Brivatia
             float3 c1 = math.cross(pointOnPlane - triangleP1, triangleP2 - triangleP1);
             float3 c2 = math.cross(pointOnPlane - triangleP2, triangleP0 - triangleP2);
             // A point is inside when it lies on the same side of all three edges relative to the
-            // plane normal; points on an edge count as inside.
-            bool3 inside = new bool3(math.dot(trianglePlane.normal, c0) <= 0, math.dot(trianglePlane.normal, c1) <= 0, math.dot(trianglePlane.normal, c2) <= 0);
+            // normal of the winding; points on an edge count as inside.
+            float3 windingNormal = math.cross(triangleP1 - triangleP0, triangleP2 - triangleP0);
+            bool3 inside = new bool3(math.dot(windingNormal, c0) <= 0, math.dot(windingNormal, c1) <= 0, math.dot(windingNormal, c2) <= 0);
             
             if (math.all(inside))
                 return pointOnPlane; // The point is within the triangle

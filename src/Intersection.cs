@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using NoZ;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Jobs;

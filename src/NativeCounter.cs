@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 
@@ -43,6 +44,15 @@ namespace Brivatia
         {
             UnsafeUtility.Free(m_Value, m_AllocatorLabel);
             m_Value = null;
+        }
+
+        /// <summary>
+        /// Adds one atomically, so jobs on many threads can count at once, and returns the new
+        /// count.
+        /// </summary>
+        public unsafe int Increment()
+        {
+            return Interlocked.Increment(ref *m_Value);
         }
 
         /// <summary>

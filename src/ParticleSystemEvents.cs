@@ -411,7 +411,7 @@ namespace Brivatia
                     if (assignedUid != uniqueId)
                     {
                         particleIdsToIndices.Remove(assignedUid);
-                        particlesDied.AddNoResize(uniqueId);
+                        particlesDied.AddNoResize(assignedUid);
                     }
                 }
             }

@@ -23,6 +23,13 @@ namespace Brivatia
         NativeList<RaycastHit>      m_results       = new NativeList<RaycastHit>(1, Allocator.Persistent);
         NativeCounter               m_resultCounter = new NativeCounter(Allocator.Persistent);
 
+        /// <summary> Copies the mesh's triangles into the arrays that the job reads. </summary>
+        public RayMeshIntersector(Mesh mesh)
+        {
+            this.mesh = mesh;
+            mesh.CopyTriangleDataToNativeContainers(ref m_vertices, ref m_indices);
+        }
+
         ~RayMeshIntersector() { Dispose(); }
 
         public void Dispose()
