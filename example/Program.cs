@@ -66,7 +66,7 @@ namespace Brivatia.Example
                     Console.WriteLine($"particle {info.particleUniqueId} died");
                 }
             };
-            particleSystem.Emit(new ParticleSystem.EmitParams { position = new Vector3(0, 1, 0) }, 3);
+            particleSystem.Emit(3);
             for (int frame = 0; frame < 3; frame++)
             {
                 particleSystem.Simulate(0.6f);

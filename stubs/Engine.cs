@@ -18,7 +18,6 @@ namespace UnityEngine
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator *(float d, Vector3 a) => a * d;
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
@@ -30,12 +29,6 @@ namespace UnityEngine
         public float x, y, z, w;
         public static readonly Quaternion identity = new Quaternion(0, 0, 0, 1);
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-
-        public static Quaternion AngleAxis(float angle, Vector3 axis)
-        {
-            float4 q = quaternion.AxisAngle(axis, angle * Mathf.Deg2Rad).value;
-            return new Quaternion(q.x, q.y, q.z, q.w);
-        }
     }
 
     public struct Matrix4x4
@@ -46,7 +39,6 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = MathF.PI;
-        public const float Deg2Rad = MathF.PI / 180f;
         public static float Sin(float f) => MathF.Sin(f);
         public static float Cos(float f) => MathF.Cos(f);
         public static float Pow(float f, float p) => MathF.Pow(f, p);
@@ -58,7 +50,6 @@ namespace UnityEngine
         public Vector3 center;
         public Vector3 extents;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-        public Vector3 size => extents * 2f;
     }
 
     public struct RaycastHit
@@ -228,8 +219,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => children.Count;
-
         public Vector3 localPosition
         {
             get => m_LocalPosition;
@@ -290,7 +279,6 @@ namespace UnityEngine.Jobs
         private Transform[] m_Transforms;
         public TransformAccessArray(Transform[] transforms) { m_Transforms = (Transform[])transforms.Clone(); }
         public int length => m_Transforms.Length;
-        public bool isCreated => m_Transforms != null;
         internal Transform this[int index] => m_Transforms[index];
         public void Dispose() { m_Transforms = null; }
     }

@@ -24,14 +24,9 @@ namespace Unity.Mathematics
         public float2(float x, float y) { this.x = x; this.y = y; }
         public float2(float v) : this(v, v) { }
         public static float2 operator +(float2 a, float2 b) => new float2(a.x + b.x, a.y + b.y);
-        public static float2 operator +(float2 a, float b) => new float2(a.x + b, a.y + b);
         public static float2 operator -(float2 a, float2 b) => new float2(a.x - b.x, a.y - b.y);
-        public static float2 operator -(float2 a) => new float2(-a.x, -a.y);
         public static float2 operator *(float2 a, float2 b) => new float2(a.x * b.x, a.y * b.y);
-        public static float2 operator *(float2 a, float b) => new float2(a.x * b, a.y * b);
-        public static float2 operator *(float a, float2 b) => b * a;
         public static float2 operator /(float2 a, float2 b) => new float2(a.x / b.x, a.y / b.y);
-        public static float2 operator /(float2 a, float b) => new float2(a.x / b, a.y / b);
         public static bool2 operator <(float2 a, float2 b) => new bool2(a.x < b.x, a.y < b.y);
         public static bool2 operator >(float2 a, float2 b) => new bool2(a.x > b.x, a.y > b.y);
         public static bool2 operator ==(float2 a, float2 b) => new bool2(a.x == b.x, a.y == b.y);
@@ -102,7 +97,6 @@ namespace Unity.Mathematics
         public static bool2 operator <=(int2 a, int2 b) => new bool2(a.x <= b.x, a.y <= b.y);
         public static bool2 operator >=(int2 a, int2 b) => new bool2(a.x >= b.x, a.y >= b.y);
         public static explicit operator int2(float2 v) => new int2((int)v.x, (int)v.y);
-        public override string ToString() => $"int2({x}, {y})";
     }
 
     public struct int3
@@ -120,7 +114,6 @@ namespace Unity.Mathematics
         public static bool3 operator <=(int3 a, int3 b) => new bool3(a.x <= b.x, a.y <= b.y, a.z <= b.z);
         public static bool3 operator >=(int3 a, int3 b) => new bool3(a.x >= b.x, a.y >= b.y, a.z >= b.z);
         public static explicit operator int3(float3 v) => new int3((int)v.x, (int)v.y, (int)v.z);
-        public override string ToString() => $"int3({x}, {y}, {z})";
     }
 
     public struct int4
