@@ -13,8 +13,8 @@ namespace Brivatia
         {
             for (int i = 0; i < array.Length; ++i)
             {
-                // The static Equals passes over a null element or needle. Value types are compared
-                // through Equals(object).
+                // The static Equals takes a null element or needle without throwing. Value types are
+                // compared through Equals(object).
                 if (Equals(array[i], needle))
                 {
                     return i;
