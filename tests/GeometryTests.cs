@@ -8,9 +8,14 @@ namespace Brivatia.Tests
 {
     public class GeometryTests
     {
-        private static void AssertClose(float3 expected, float3 actual, float tolerance = 1e-4f)
+        internal static void AssertClose(float3 expected, float3 actual)
         {
-            Assert.True(math.distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
+            Assert.True(math.distance(expected, actual) < 1e-4f, $"expected {expected}, got {actual}");
+        }
+
+        internal static void AssertClose(float2 expected, float2 actual)
+        {
+            Assert.True(math.distance(expected, actual) < 1e-4f, $"expected {expected}, got {actual}");
         }
 
         private static readonly quaternion QuarterTurnAboutY = quaternion.AxisAngle(new float3(0, 1, 0), math.PI / 2);

@@ -2,21 +2,12 @@ using Brivatia;
 using Unity.Collections;
 using Unity.Mathematics;
 using Xunit;
+using static Brivatia.Tests.GeometryTests;
 
 namespace Brivatia.Tests
 {
     public class IntersectionTests
     {
-        private static void AssertClose(float3 expected, float3 actual)
-        {
-            Assert.True(math.distance(expected, actual) < 1e-4f, $"expected {expected}, got {actual}");
-        }
-
-        private static void AssertClose(float2 expected, float2 actual)
-        {
-            Assert.True(math.distance(expected, actual) < 1e-4f, $"expected {expected}, got {actual}");
-        }
-
         private static NativeArray<float2> Square(float size)
         {
             return new NativeArray<float2>(new[] { new float2(0, 0), new float2(size, 0), new float2(size, size), new float2(0, size) }, Allocator.Temp);
