@@ -1,5 +1,4 @@
 using System;
-using Brivatia;
 using Unity.Mathematics;
 using UnityEngine;
 

@@ -76,8 +76,10 @@ namespace Unity.Collections
             }
         }
 
-        public NativeArray(NativeArray<T> array, Allocator allocator) : this(array.ToArray(), allocator)
+        public NativeArray(NativeArray<T> array, Allocator allocator) : this(array.Length, allocator, NativeArrayOptions.UninitializedMemory)
         {
+            long size = (long)array.Length * UnsafeUtility.SizeOf<T>();
+            Buffer.MemoryCopy(array.m_Buffer, m_Buffer, size, size);
         }
 
         public int Length => m_Length;
@@ -332,30 +334,12 @@ namespace Unity.Collections
         public TValue this[TKey key]
         {
             get => m_Map[key];
-            set
-            {
-                lock (m_Map)
-                {
-                    m_Map[key] = value;
-                }
-            }
+            set => m_Map[key] = value;
         }
 
-        public bool TryGetValue(TKey key, out TValue item)
-        {
-            lock (m_Map)
-            {
-                return m_Map.TryGetValue(key, out item);
-            }
-        }
+        public bool TryGetValue(TKey key, out TValue item) => m_Map.TryGetValue(key, out item);
 
-        public bool Remove(TKey key)
-        {
-            lock (m_Map)
-            {
-                return m_Map.Remove(key);
-            }
-        }
+        public bool Remove(TKey key) => m_Map.Remove(key);
 
         public void Dispose()
         {
