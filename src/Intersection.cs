@@ -90,9 +90,9 @@ namespace Brivatia
             {
                 // Find the extent in the axis in which the point is closest
                 float3 outsidePoint = SelectClosest(localPosition, -boundExtents, boundExtents);
-                float3 outsideDiff = math.abs(outsidePoint - localPosition);
+                float3 outsideDiff = math.abs(outsidePoint - localPosition) * new float3(math.length(cuboidTransform.c0.xyz), math.length(cuboidTransform.c1.xyz), math.length(cuboidTransform.c2.xyz));
 
-                // Pick the axis with the smallest distance to the surface
+                // Pick the axis with the smallest distance to the surface, in world units: each local distance is scaled by the length of that axis of cuboidTransform
                 int index = 2;
                 // Ties keep z, or y when only x and y tie, because the comparisons are strict.
                 if (outsideDiff.x < outsideDiff.y && outsideDiff.x < outsideDiff.z) { index = 0; }

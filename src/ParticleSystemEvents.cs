@@ -17,9 +17,9 @@ namespace Brivatia
         private const Byte kParticleApproxLifetimeStartThreshold = 2;
         /// <summary>
         /// An arbitrary percentage to check "alive time" against for the
-        /// particle.  This is the value UnityEngine particle systems patch
-        /// to as they die, so it will "never" happen with a numerical
-        /// delta update, but inexactly equals fails.
+        /// particle.  A particle past it is reported died once and is not
+        /// cached again, since an exact 100 may never come with a numerical
+        /// delta update.
         /// </summary>
         private const float kParticleLifetimeCompletedThreshold = 99f;
         public struct ParticleEventInfo
@@ -319,8 +319,9 @@ namespace Brivatia
                     Int32 index = startIndex + i;
                     UInt32 uniqueId = (UInt32)jobData.customData2.w[index];
                     // Zero marks a particle without an id yet; such slots are left for
-                    // AssignParticleIdsJob.
-                    if (uniqueId > 0)
+                    // AssignParticleIdsJob. A particle at the end of its life is not cached
+                    // again, so it is reported died once.
+                    if (uniqueId > 0 && jobData.aliveTimePercent[index] < kParticleLifetimeCompletedThreshold)
                     {
                         particleIdsToIndices[uniqueId] = index;
                         particleIds[index] = uniqueId;
@@ -400,7 +401,8 @@ namespace Brivatia
                     // without needing an exact 100.
                     if (uniqueId > 0 &&
                         aliveTimePercent >=
-                        kParticleLifetimeCompletedThreshold)
+                        kParticleLifetimeCompletedThreshold &&
+                        particleIdsToIndices.ContainsKey(uniqueId))
                     {
                         particlesDied.AddNoResize(uniqueId);
                         particleIdsToIndices.Remove(uniqueId);

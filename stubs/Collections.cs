@@ -339,6 +339,8 @@ namespace Unity.Collections
 
         public bool TryGetValue(TKey key, out TValue item) => m_Map.TryGetValue(key, out item);
 
+        public bool ContainsKey(TKey key) => m_Map.ContainsKey(key);
+
         public bool Remove(TKey key) => m_Map.Remove(key);
 
         public void Dispose()

@@ -1,6 +1,7 @@
 // Stand-in for UnityEditor's property drawing, so that Brivatia's drawers build and run outside
 // Unity. It is not Unity: the editor is a host that is not rebuilt. It draws nothing; it records what
-// it was asked to draw, and its LayerField returns the layer that the host sets as the person's choice.
+// it was asked to draw, and its LayerField returns the layer that the host sets as the person's next
+// choice, or without one the layer that it was given.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -66,8 +67,8 @@ namespace UnityEditor
         /// <summary>What the drawers asked to draw, with its children or not.</summary>
         public static readonly List<(SerializedProperty property, bool includeChildren)> drawnProperties = new List<(SerializedProperty, bool)>();
 
-        /// <summary>The layer that the person picks in the next LayerField.</summary>
-        public static int chosenLayer;
+        /// <summary>The layer that the person picks in the next LayerField, or null for no pick.</summary>
+        public static int? chosenLayer;
 
         public static bool PropertyField(Rect position, SerializedProperty property, GUIContent label, bool includeChildren)
         {
@@ -82,6 +83,11 @@ namespace UnityEditor
             return lines * singleLineHeight;
         }
 
-        public static int LayerField(Rect position, GUIContent label, int layer) => chosenLayer;
+        public static int LayerField(Rect position, GUIContent label, int layer)
+        {
+            int chosen = chosenLayer ?? layer;
+            chosenLayer = null;
+            return chosen;
+        }
     }
 }

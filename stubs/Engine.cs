@@ -203,8 +203,14 @@ namespace UnityEngine
         private Quaternion m_LocalRotation = Quaternion.identity;
         private Vector3 m_LocalScale = new Vector3(1, 1, 1);
 
-        /// <summary>Starts true, and every change sets it.</summary>
+        /// <summary>Starts true, and every change sets it, here and on every transform below.</summary>
         public bool hasChanged { get; set; } = true;
+
+        private void MarkChanged()
+        {
+            hasChanged = true;
+            children.ForEach(child => child.MarkChanged());
+        }
 
         /// <summary>The stand-in keeps the local values when the parent changes.</summary>
         public Transform parent
@@ -215,26 +221,26 @@ namespace UnityEngine
                 m_Parent?.children.Remove(this);
                 m_Parent = value;
                 m_Parent?.children.Add(this);
-                hasChanged = true;
+                MarkChanged();
             }
         }
 
         public Vector3 localPosition
         {
             get => m_LocalPosition;
-            set { m_LocalPosition = value; hasChanged = true; }
+            set { m_LocalPosition = value; MarkChanged(); }
         }
 
         public Quaternion localRotation
         {
             get => m_LocalRotation;
-            set { m_LocalRotation = value; hasChanged = true; }
+            set { m_LocalRotation = value; MarkChanged(); }
         }
 
         public Vector3 localScale
         {
             get => m_LocalScale;
-            set { m_LocalScale = value; hasChanged = true; }
+            set { m_LocalScale = value; MarkChanged(); }
         }
 
         public Vector3 position

@@ -164,6 +164,18 @@ namespace Brivatia.Tests
             particleSystem.gameObject.SendMessage("OnParticleTrigger");
             Assert.Equal(new uint[] { 42 }, recorded.entered);
             Assert.Empty(recorded.exited);
+
+            // A long-lived particle stepped in small steps spends several updates past the
+            // threshold, and is reported died once.
+            ParticleSystem.MainModule main = particleSystem.main;
+            main.startLifetime = 4f;
+            particleSystem.Emit(2);
+            recorded.died.Clear();
+            for (int i = 0; i < 130; i++)
+            {
+                Frame(particleSystem, 1f / 32);
+            }
+            Assert.Equal(new uint[] { 4, 5 }, recorded.died);
         }
 
         [Fact]

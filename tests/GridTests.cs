@@ -29,6 +29,11 @@ namespace Brivatia.Tests
             Assert.Equal(2f, closest[0].x, 4);
             Assert.Equal(2f, closest[1].x, 4);
 
+            // A 10 x 2 x 2 bar: the nearest face of (4, 0.5, 0) is y = 1, not x = 5.
+            float4x4 bar = float4x4.TRS(float3.zero, quaternion.identity, new float3(10, 2, 2));
+            Assert.True(Intersection.IsPointInsideCuboid(new float3(4, 0.5f, 0), bar, math.inverse(bar), out float3 barClosest));
+            GeometryTests.AssertClose(new float3(4, 1, 0), barClosest);
+
             using var square = new NativeArray<float2>(new[] { new float2(0, 0), new float2(2, 0), new float2(2, 2), new float2(0, 2) }, Allocator.TempJob);
             new PolygonSpatialTestPointsJob
             {
