@@ -134,6 +134,12 @@ namespace Brivatia
             if (count == 3)
             {
                 BurstPlane plane = new BurstPlane(points[0], points[1], points[2]);
+                // Collinear or coincident points give a non-finite normal and no plane, and
+                // transformPosition is left unchanged.
+                if (!all(isfinite(plane.normal)))
+                {
+                    return false;
+                }
                 transformPosition = plane.AlignOn(transformPosition.pos);
                 return true;
             }

@@ -35,8 +35,8 @@ namespace Brivatia
             float t = ((p13.x * p34.y) - (p13.y * p34.x)) / denominator;
             float s = ((p13.x * p12.y) - (p13.y * p12.x)) / denominator;
             
-            // Endpoints count as hits, so a ray passing exactly through a shared polygon vertex
-            // can be counted on both adjacent edges.
+            // Endpoints count as hits; IsPointInsidePolygon counts a shared polygon vertex once by
+            // testing only the edges that straddle its test line.
             if(t < 0 || t > 1 || s < 0 || s > 1)
             {
                 return false;
@@ -234,9 +234,11 @@ namespace Brivatia
                 float2 segmentPoint1 = polygonDefinition[(i + 1) % polygonDefinition.Length];
                 
                 float2 intersection;
-                // Edges parallel to the horizontal test segment are never counted, because
-                // IntersectLines rejects near-parallel lines.
-                if (IntersectLines(extentPoint, point, segmentPoint0, segmentPoint1, out intersection))
+                // Only edges with one end above the point's y and the other not are counted, so a
+                // vertex level with the point counts once when the outline passes through it and
+                // not at all when it only touches. Edges parallel to the horizontal test segment
+                // are never counted.
+                if ((segmentPoint0.y > point.y) != (segmentPoint1.y > point.y) && IntersectLines(extentPoint, point, segmentPoint0, segmentPoint1, out intersection))
                 {
                     float intersectionDistSqr = math.distancesq(intersection, point);
                         

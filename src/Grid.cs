@@ -38,9 +38,8 @@ namespace Brivatia
 
             while (spawns.Length > 0)
             {
-                // NextInt's upper bound is exclusive, so the last active spawn is never picked
-                // while others remain; with a single spawn, index 0 is returned.
-                int spawnIndex = rand.NextInt(0, spawns.Length - 1);
+                // NextInt's upper bound is exclusive, so every active spawn can be picked.
+                int spawnIndex = rand.NextInt(0, spawns.Length);
                 float2 spawnPoint = points[spawns[spawnIndex]];
 
                 bool foundNewPoint = false;
@@ -148,9 +147,10 @@ namespace Brivatia
             
             if(points.IsCreated)
             {
-                // Keeps the existing allocation and grows it to the new cell count, zero-filling
-                // it.
+                // Keeps the existing allocation and grows it to the new cell count, then empties
+                // it, so no points are reported until the next generation.
                 points.Resize(this.grid.cellCount, NativeArrayOptions.ClearMemory);
+                points.Clear();
             }
             else
             {

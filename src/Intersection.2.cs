@@ -127,6 +127,9 @@ namespace Brivatia
         
         public JobHandle ScheduleFilterJobAsync(JobHandle dependency = default)
         {
+            // Emptied first, so a repeated filter does not keep the last results or run past the
+            // list's capacity.
+            filteredPoints.Clear();
             filterPointsJob.pointsToFilter = pointsToFilter;
             filterPointsJob.polygon = polygonDefinition;
             filterPointsJob.filteredPoints = filteredPoints.AsParallelWriter();

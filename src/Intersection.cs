@@ -184,7 +184,8 @@ namespace Brivatia
 
             // If the ray doesn't intesect the plane, do a quick range test
             // Doesn't handle corner cases where the closest point on the plane is closer than the radius but the capsule line is further away!
-            return math.dot(capsuleLineStart, plane.normal) + plane.distance < capsuleRadius;
+            // The distance is taken unsigned, so a capsule far behind the plane does not count.
+            return math.abs(math.dot(capsuleLineStart, plane.normal) + plane.distance) < capsuleRadius;
         }
 
         [BurstCompile]

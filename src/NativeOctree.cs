@@ -259,25 +259,26 @@ namespace Brivatia
                 return InvalidGridCoord;
             }
 
-            // The position is decoded from the index offset within its level. The lowest three
-            // bits pick the child within a 2x2x2 block.
+            // The position is decoded from the index offset within its level. Since children
+            // follow their parent's place, the offset holds one octal digit per level, the lowest
+            // three bits picking the child within its parent's 2x2x2 block.
             var nodeDepth = GetDepthOfNode(nodeIndex);
-            int nodesPerAxisAtDepth = NodesPerAxisAtDepth(nodeDepth);
-            int nodesPerZLayer = nodesPerAxisAtDepth * nodesPerAxisAtDepth;
             var nodeOffset = nodeIndex - StartingNodeIndexAtDepth(nodeDepth);
-            // Within a block of 8, bit 0 selects x, bit 1 selects y and bit 2 selects z.
-            int indexOffset = nodeOffset % 8;
-            int zLayerCounter = nodeOffset / 8;
-
-            // At depth 0 there is one node per axis. Clamping to 2 keeps the divisor at least 1
-            // and avoids dividing by zero.
-            int xMod = math.max(nodesPerAxisAtDepth, 2) / 2; // ensure a number >= 1 or ArithmeticException
-            int yMod = math.max(nodesPerAxisAtDepth, 2) / 2; // ensure a number >= 1 or ArithmeticException
 
             // For example, at depth 1 node index 4 has offset 3, which decodes to (1,1,0).
-            int column = (zLayerCounter % yMod * 2) + indexOffset % 2;
-            int row = ((zLayerCounter / xMod) % yMod * 2) + (indexOffset / 2) % 2;
-            int depthLayer = ((nodeOffset / (nodesPerZLayer * 2)) * 2) + indexOffset / 4;
+            int column = 0;
+            int row = 0;
+            int depthLayer = 0;
+            for (int i = 0; i < nodeDepth; i++)
+            {
+                // Within a block of 8, bit 0 selects x, bit 1 selects y and bit 2 selects z. Digit
+                // i is the place of the node's ancestor i levels up and gives bit i of each
+                // coordinate.
+                int indexOffset = (nodeOffset >> (3 * i)) % 8;
+                column += (indexOffset % 2) << i;
+                row += ((indexOffset / 2) % 2) << i;
+                depthLayer += (indexOffset / 4) << i;
+            }
 
             return new int3(column, row, depthLayer);
         }

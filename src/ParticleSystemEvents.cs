@@ -157,6 +157,8 @@ namespace Brivatia
 
         private void OnDisable()
         {
+            // Jobs still running read and write the containers freed below.
+            particleJobHandle.Complete();
             if (maxIdContainerNativeArray.IsCreated)
             {
                 maxIdContainerNativeArray.Dispose();
@@ -274,9 +276,9 @@ namespace Brivatia
                     particleIdsToIndices = particleIdsToIndices,
                     particlesDied = particlesDiedLastUpdate.AsParallelWriter()
                 };
-                // Batch size for the parallel cache update; only UpdateParticleCachesJob is split
-                // into batches.
-                Int32 numParticlesToProcessPerTask = 64;
+                // One batch covers every particle: batches would run on several workers at once,
+                // and the map's indexer is not safe to write from several threads.
+                Int32 numParticlesToProcessPerTask = particleSystem.main.maxParticles;
                 particleJobHandle =
                     updateJob.ScheduleBatch(particleSystem,
                                             numParticlesToProcessPerTask);
@@ -408,9 +410,13 @@ namespace Brivatia
                         particleIdsToIndices.Remove(uniqueId);
                         particleIds[i] = 0;
                     }
-                    // poor man's fast ordered particle death detection
+                    // poor man's fast ordered particle death detection: the slot's last id has
+                    // died only while the map still places it in this slot. Id 0 is no particle,
+                    // and a particle that moved was cached at its new slot.
                     UInt32 assignedUid = particleIds[i];
-                    if (assignedUid != uniqueId)
+                    if (assignedUid != uniqueId &&
+                        particleIdsToIndices.TryGetValue(assignedUid, out Int32 assignedIndex) &&
+                        assignedIndex == i)
                     {
                         particleIdsToIndices.Remove(assignedUid);
                         particlesDied.AddNoResize(assignedUid);
@@ -540,10 +546,18 @@ namespace Brivatia
         /// </summary>
         private void LateUpdate()
         {
+            // Without a particle system no caches were created, so there is nothing to send.
+            if (particleSystem == null)
+            {
+                return;
+            }
             // Jobs scheduled this frame must complete before their born/died lists are read on the
             // main thread.
             particleJobHandle.Complete();
             SendEvents();
+            // Emptied once sent, so a frame without a particle update sends nothing again.
+            particlesBornLastUpdate.Clear();
+            particlesDiedLastUpdate.Clear();
             // Refreshing after events means listeners inside the callbacks still see the previous
             // frame's particle snapshot.
             RefreshParticleInstanceData();

@@ -41,6 +41,8 @@ namespace Brivatia
             if (m_results.IsCreated)       m_results.Dispose();
             if (m_indices.IsCreated)       m_indices.Dispose();
             if (m_vertices.IsCreated)      m_vertices.Dispose();
+            // Released already, so the finalizer must not run this again on its own thread.
+            System.GC.SuppressFinalize(this);
         }
 
         public void IntersectRayLocal(float3 rayOriginLocal, float3 rayVectorLocal)
@@ -66,8 +68,9 @@ namespace Brivatia
 
             var triangleCount = m_indices.Length / 3;
             // Roughly one batch per worker; e.g. 1200 triangles on 4 workers gives batches of 300.
-            // The max avoids dividing by zero.
-            m_jobHandle = m_intersectJob.Schedule(triangleCount, triangleCount / math.max(JobsUtility.JobWorkerCount, 1));
+            // The inner max avoids dividing by zero, the outer keeps a batch at least one triangle
+            // when there are fewer triangles than workers.
+            m_jobHandle = m_intersectJob.Schedule(triangleCount, math.max(triangleCount / math.max(JobsUtility.JobWorkerCount, 1), 1));
 
             // Waits here so results are filled when the call returns.
             m_jobHandle.Complete();

@@ -101,8 +101,7 @@ namespace Brivatia.Tests
             public RecordedEvents(ParticleSystemEvents events)
             {
                 events.particleBorn += info => born.Add(info.particleUniqueId);
-                // An id of 0 is no particle's: the code reports empty slots so.
-                events.particleDied += info => { if (info.particleUniqueId != 0) died.Add(info.particleUniqueId); };
+                events.particleDied += info => died.Add(info.particleUniqueId);
                 events.particleCollision += collisions.Add;
                 events.particleEnteredTrigger += info => entered.Add(info.particleUniqueId);
                 events.particleExitedTrigger += info => exited.Add(info.particleUniqueId);
@@ -137,6 +136,9 @@ namespace Brivatia.Tests
             Frame(particleSystem, 0.4f);
             Assert.Equal(new uint[] { 1, 2, 3 }, recorded.born);
             Assert.Empty(recorded.died);
+            // A frame in which the particle system does not update sends nothing again.
+            particleSystem.gameObject.SendMessage("LateUpdate");
+            Assert.Equal(3, recorded.born.Count);
 
             Assert.True(events.TryGetParticle(2, out ParticleSystem.Particle particle));
             Assert.Equal(new Vector3(0, 2, 0), particle.position);
@@ -185,10 +187,15 @@ namespace Brivatia.Tests
             particleSystem.Emit(new ParticleSystem.EmitParams { position = new Vector3(0, 1, 0) }, 1);
             Frame(particleSystem, 0.5f);
             particleSystem.Emit(new ParticleSystem.EmitParams { position = new Vector3(0, 2, 0) }, 1);
-            Frame(particleSystem, 0.6f);
+            // Particle 2 is held in its slot for an update before particle 1 dies.
+            Frame(particleSystem, 0.3f);
+            Frame(particleSystem, 0.3f);
             Assert.Equal(new uint[] { 1 }, recorded.died);
 
-            // Particle 1 is gone, so particle 2 moves into its slot.
+            // Particle 1 is gone, so particle 2 moves into its slot, and particle 3 takes the slot
+            // that particle 2 left.
+            Frame(particleSystem, 0.1f);
+            particleSystem.Emit(1);
             Frame(particleSystem, 0.1f);
             Assert.Equal(new uint[] { 1 }, recorded.died);
             Assert.True(events.TryGetParticleWorldPosition(2, out Vector3 world));

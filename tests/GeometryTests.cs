@@ -107,6 +107,11 @@ namespace Brivatia.Tests
             using var line = new NativeArray<float3>(new[] { new float3(0, 0, 0), new float3(1, 0, 0), new float3(2, 0, 0), new float3(3, 0, 0) }, Allocator.Temp);
             Assert.True(GeometryCompute.FitPlaneAndAlign(line, ref transform));
             AssertClose(new float3(5, 0, 6), transform.pos);
+
+            using var threeInALine = new NativeArray<float3>(new[] { line[0], line[1], line[2] }, Allocator.Temp);
+            Assert.False(GeometryCompute.FitPlaneAndAlign(threeInALine, ref transform));
+            AssertClose(new float3(5, 0, 6), transform.pos);
+            Assert.Equal(QuarterTurnAboutY.value.y, transform.rot.value.y);
         }
     }
 }

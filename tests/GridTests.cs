@@ -68,6 +68,8 @@ namespace Brivatia.Tests
             {
                 filter.ScheduleFilterJobAsync().Complete();
                 Assert.Equal(expected, filter.filteredPointsList.ToArray());
+                filter.ExecuteFilterJobSync();
+                Assert.Equal(expected, filter.filteredPointsList.ToArray());
 
                 filter.ResetData(new[] { new float2(5, 5) }, polygon);
                 filter.ExecuteFilterJobSync();
@@ -164,6 +166,8 @@ namespace Brivatia.Tests
             resized.Reset(float2.zero, new float2(4, 4), 2f);
             resized.GenerateBlueNoiseDistribution();
             Assert.All(resized.pointArray.ToArray(), p => Assert.True(p.x <= 4 && p.y <= 4, $"{p} outside"));
+            resized.Reset(float2.zero, new float2(6, 6), 2f);
+            Assert.False(resized.isDataAvailable);
             resized.Dispose();
             Assert.False(resized.isSetUp);
         }

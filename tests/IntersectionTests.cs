@@ -48,6 +48,9 @@ namespace Brivatia.Tests
             using var concave = new NativeArray<float2>(new[] { new float2(0, 0), new float2(4, 0), new float2(4, 4), new float2(2, 1), new float2(0, 4) }, Allocator.Temp);
             Assert.False(GeometryUtil.IsPointInsidePolygon(new float2(2, 3), concave));
             Assert.True(GeometryUtil.IsPointInsidePolygon(new float2(3.5f, 2.5f), concave));
+            // The test line runs through the vertex (0, 1), where the outline crosses it once.
+            using var diamond = new NativeArray<float2>(new[] { new float2(1, 0), new float2(2, 1), new float2(1, 2), new float2(0, 1) }, Allocator.Temp);
+            Assert.True(GeometryUtil.IsPointInsidePolygon(new float2(1, 1), diamond));
 
             using var empty = new NativeArray<float2>(0, Allocator.Temp);
             AssertClose(new float2(5, 5), GeometryUtil.ClosestPointOnPolygon(new float2(5, 5), empty));
@@ -81,6 +84,7 @@ namespace Brivatia.Tests
 
             Assert.True(Intersection.PlaneIntersectsCapsule(floor, new float3(0, 1, 0), new float3(0, -1, 0), 0.1f));
             Assert.False(Intersection.PlaneIntersectsCapsule(floor, new float3(0, 3, 0), new float3(0, 2, 0), 0.5f));
+            Assert.False(Intersection.PlaneIntersectsCapsule(floor, new float3(0, -10, 0), new float3(0, -12, 0), 0.5f));
             Assert.True(Intersection.PlaneIntersectsCapsule(floor, new float3(0, 0.2f, 0), new float3(1, 0.2f, 0), 0.5f));
 
             Assert.True(Intersection.IsPointInsideCylinder(new float3(0.5f, 0.9f, 0), float3.zero, new float3(0, 1, 0), 2, 1));

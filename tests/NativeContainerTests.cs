@@ -113,6 +113,9 @@ namespace Brivatia.Tests
             Assert.Equal(new int3(1, 1, 0), octree.GetGridCoordForNode(4));
             Assert.Equal(new int3(3, 1, 0), octree.GetGridCoordForNode(9 + 8 + 3));
             Assert.Equal(new int3(0, 2, 3), octree.GetGridCoordForNode(9 + 48 + 4));
+            // At depth 3 the node lies in its parent's cell (3, 0, 0), whose own parent is (1, 0, 0).
+            using var deeper = new NativeOctree<int>(3, Allocator.Persistent);
+            Assert.Equal(new int3(6, 0, 0), deeper.GetGridCoordForNode(73 + 72));
 
             Assert.Equal(8, octree.GetNodeArraySliceAtDepth(1).Length);
             NativeSlice<int> leaves = octree.GetLeafNodeArraySlice();
