@@ -164,16 +164,15 @@ namespace Brivatia
         /// <returns> Interpolation</returns>
         public static Vector3 BSpline(Vector3 p1, Vector3 p2, Vector3 p3, Vector3 p4, float t)
         {
-            // one is -1 and two is -3; the names do not give the values.
-            const float one = -1.0f, two = -3.0f, three = 3.0f, four = 4.0f, six = 6.0f, tsixth = 0.166666666666666667f;
+            const float neg1 = -1.0f, neg3 = -3.0f, three = 3.0f, four = 4.0f, six = 6.0f, tsixth = 0.166666666666666667f;
             var         t2 = t * t;
             var         t3 = t * t * t;
             // The curve does not pass through its points: t=0 gives (p1 + 4p2 + p3)/6 and t=1
             // gives (p2 + 4p3 + p4)/6, which is where the next segment, shifted by one point,
             // starts.
-            return t3 * (one * p1 + three * p2 - three * p3 + p4) * tsixth +
+            return t3 * (neg1 * p1 + three * p2 - three * p3 + p4) * tsixth +
                    t2 * (three * p1 - six * p2 + three * p3) * tsixth +
-                   t * (two * p1 + three * p3) * tsixth +
+                   t * (neg3 * p1 + three * p3) * tsixth +
                    (p1 + four * p2 + p3) * tsixth;
         }
 
@@ -188,14 +187,13 @@ namespace Brivatia
         /// <returns> Interpolation</returns>
         public static Vector3 CatmullRom(Vector3 p1, Vector3 p2, Vector3 p3, Vector3 p4, float t)
         {
-            // one is -1 here.
-            const float one = -1.0f, two = 2.0f, three = 3.0f, four = 4.0f, five = 5.0f, half = 0.5f;
+            const float neg1 = -1.0f, two = 2.0f, three = 3.0f, four = 4.0f, five = 5.0f, half = 0.5f;
             var         t2 = t * t;
             var         t3 = t * t * t;
             // Runs from p2 at t=0 to p3 at t=1; p1 and p4 only set the end tangents.
-            return t3 * (one * p1 + three * p2 - three * p3 + p4) * half +
+            return t3 * (neg1 * p1 + three * p2 - three * p3 + p4) * half +
                    t2 * (two * p1 - five * p2 + four * p3 - p4) * half +
-                   t * (one * p1 + p3) * half +
+                   t * (neg1 * p1 + p3) * half +
                    p2;
         }
 
@@ -381,16 +379,15 @@ namespace Brivatia
         /// <returns> Interpolation</returns>
         public static float BSpline(float p1, float p2, float p3, float p4, float t)
         {
-            // one is -1 and two is -3.
-            const float one = -1.0f, two = -3.0f, three = 3.0f, four = 4.0f, six = 6.0f, ss = 0.166666666666666667f;
+            const float neg1 = -1.0f, neg3 = -3.0f, three = 3.0f, four = 4.0f, six = 6.0f, tsixth = 0.166666666666666667f;
             var         t2 = t * t;
             var         t3 = t * t * t;
             // Points 0,0,6,0 give 1 at t=0 and 4 at t=1, not 0 and 6: the spline approximates its
             // points.
-            return t3 * (one * p1 + three * p2 - three * p3 + p4) * ss +
-                   t2 * (three * p1 - six * p2 + three * p3) * ss +
-                   t * (two * p1 + three * p3) * ss +
-                   (p1 + four * p2 + p3) * ss;
+            return t3 * (neg1 * p1 + three * p2 - three * p3 + p4) * tsixth +
+                   t2 * (three * p1 - six * p2 + three * p3) * tsixth +
+                   t * (neg3 * p1 + three * p3) * tsixth +
+                   (p1 + four * p2 + p3) * tsixth;
         }
 
         /// <summary>
@@ -404,14 +401,13 @@ namespace Brivatia
         /// <returns> Interpolation</returns>
         public static float CatmullRom(float p1, float p2, float p3, float p4, float t)
         {
-            // one is -1 here.
-            const float one = -1.0f, two = 2.0f, three = 3.0f, four = 4.0f, five = 5.0f, half = 0.5f;
+            const float neg1 = -1.0f, two = 2.0f, three = 3.0f, four = 4.0f, five = 5.0f, half = 0.5f;
             var         t2 = t * t;
             var         t3 = t * t * t;
             // Passes through p2 at t=0 and p3 at t=1; points 0,0,1,1 give 0.5 at t=0.5.
-            return t3 * (one * p1 + three * p2 - three * p3 + p4) * half +
+            return t3 * (neg1 * p1 + three * p2 - three * p3 + p4) * half +
                    t2 * (two * p1 - five * p2 + four * p3 - p4) * half +
-                   t * (one * p1 + p3) * half +
+                   t * (neg1 * p1 + p3) * half +
                    p2;
         }
 
@@ -593,16 +589,15 @@ namespace Brivatia
         /// <returns> Interpolation</returns>
         public static float3 BSpline(float3 p1, float3 p2, float3 p3, float3 p4, float t)
         {
-            // one is -1 and two is -3.
-            const float one = -1.0f, two = -3.0f, three = 3.0f, four = 4.0f, six = 6.0f, ss = 0.166666666666666667f;
+            const float neg1 = -1.0f, neg3 = -3.0f, three = 3.0f, four = 4.0f, six = 6.0f, tsixth = 0.166666666666666667f;
             var         t2 = t * t;
             var         t3 = t * t * t;
             // t=0 gives (p1 + 4p2 + p3)/6, so segments joined by shifting one point meet without a
             // gap.
-            return t3 * (one * p1 + three * p2 - three * p3 + p4) * ss +
-                   t2 * (three * p1 - six * p2 + three * p3) * ss +
-                   t * (two * p1 + three * p3) * ss +
-                   (p1 + four * p2 + p3) * ss;
+            return t3 * (neg1 * p1 + three * p2 - three * p3 + p4) * tsixth +
+                   t2 * (three * p1 - six * p2 + three * p3) * tsixth +
+                   t * (neg3 * p1 + three * p3) * tsixth +
+                   (p1 + four * p2 + p3) * tsixth;
         }
 
         /// <summary>
@@ -616,14 +611,13 @@ namespace Brivatia
         /// <returns> Interpolation</returns>
         public static float3 CatmullRom(float3 p1, float3 p2, float3 p3, float3 p4, float t)
         {
-            // one is -1 here.
-            const float one = -1.0f, two = 2.0f, three = 3.0f, four = 4.0f, five = 5.0f, half = 0.5f;
+            const float neg1 = -1.0f, two = 2.0f, three = 3.0f, four = 4.0f, five = 5.0f, half = 0.5f;
             var         t2 = t * t;
             var         t3 = t * t * t;
             // Runs from p2 at t=0 to p3 at t=1.
-            return t3 * (one * p1 + three * p2 - three * p3 + p4) * half +
+            return t3 * (neg1 * p1 + three * p2 - three * p3 + p4) * half +
                    t2 * (two * p1 - five * p2 + four * p3 - p4) * half +
-                   t * (one * p1 + p3) * half +
+                   t * (neg1 * p1 + p3) * half +
                    p2;
         }
 
