@@ -2,7 +2,7 @@ namespace Brivatia
 {
 	/// <summary>
 	/// Any class implementing this interface is alerted of when a
-	/// <see cref="TransformChangeNotifier" /> has had one of it's
+	/// <see cref="TransformChangeDetector" /> has had one of it's
 	/// components adjusted.  Events are fired entirely independent
 	/// of GameObject activation or subscribe state in updates.
 	/// </summary>
