@@ -21,7 +21,7 @@ namespace Brivatia
     /// 
     /// 
     /// Native Octrees are a different beast. As a data structure, octrees are not very amenable to parallelism, which
-    /// su== us with a few constraints;
+    /// leaves us with a few constraints;
     /// - all shared data structures must be represented as native containers. In the case of octree, we want to
     /// represent the tree nodes as a NativeArray. This is not easy to do when the octree structure is dynamic
     /// (nodes can expand infinitely).
@@ -178,10 +178,10 @@ namespace Brivatia
         /// </summary>
         public static int FirstChildIndex(int nodeIndex) => (nodeIndex * 8) + 1;
         /// <summary>
-        /// Node 0 is the root and has no parent, so it gets -1. For example, node 12 has parent (12
-        /// - 1) / 8 = 1.
+        /// Node 0 is the root and has no parent, so it gets InvalidNodeId. For example, node 12 has
+        /// parent (12 - 1) / 8 = 1.
         /// </summary>
-        public static int NodeParentIndex(int nodeIndex) => math.select(-1, (nodeIndex - 1) / 8, nodeIndex > 0);
+        public static int NodeParentIndex(int nodeIndex) => math.select(InvalidNodeId, (nodeIndex - 1) / 8, nodeIndex > 0);
 
         /// <summary>
         /// The node array is zero-filled and fixed in size. Depth 0 gives one root node, which is
