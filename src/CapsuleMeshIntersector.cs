@@ -204,14 +204,9 @@ namespace Brivatia
             // Clear our previous results and index count
             m_resultTriangles.Clear();
 
-            // Copy non ref parameters into local variables
-            var localCapsuleA = capsuleA;
-            var localCapsuleB = capsuleB;
-            var localCapsuleRadius = capsuleRadius;
-
             // A default handle means the job has no dependency.
             var jobHandle = new JobHandle();
-            jobHandle = ScheduleIntersectCapsuleLocalJob(localCapsuleA, localCapsuleB, localCapsuleRadius, jobHandle);
+            jobHandle = ScheduleIntersectCapsuleLocalJob(capsuleA, capsuleB, capsuleRadius, jobHandle);
 
             // Signal that the job can start executing and then wait for it to complete
             jobHandle.Complete();

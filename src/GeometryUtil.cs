@@ -27,13 +27,11 @@ namespace Brivatia
             }
             
             float2 p13 = lineBStart - lineAStart;
-            float2 p12 = lineAEnd - lineAStart;
-            float2 p34 = lineBEnd - lineBStart;
             
             // t is the parameter along segment A and s along segment B; both must lie in [0, 1]
             // for the hit to fall on both segments.
-            float t = ((p13.x * p34.y) - (p13.y * p34.x)) / denominator;
-            float s = ((p13.x * p12.y) - (p13.y * p12.x)) / denominator;
+            float t = ((p13.x * delta34.y) - (p13.y * delta34.x)) / denominator;
+            float s = ((p13.x * delta12.y) - (p13.y * delta12.x)) / denominator;
             
             // Endpoints count as hits; IsPointInsidePolygon counts a shared polygon vertex once by
             // testing only the edges that straddle its test line.
@@ -153,22 +151,20 @@ namespace Brivatia
 
             float distSqr = math.distancesq(p0, pointOnPlane);
             float3 closestPoint = p0;
-
-            // Only the x component is used to hold the best squared distance so far.
-            float2 distSqrPos = new (distSqr, 0);
+            float closestDistSqr = distSqr;
 
             // Find the closest point to the triangle
             distSqr = math.distancesq(p1, pointOnPlane);
-            if (distSqr < distSqrPos.x)
+            if (distSqr < closestDistSqr)
             {
-                distSqrPos.x = distSqr;
+                closestDistSqr = distSqr;
                 closestPoint = p1;
             }
 
             distSqr = math.distancesq(p2, pointOnPlane);
-            if (distSqr < distSqrPos.x)
+            if (distSqr < closestDistSqr)
             {
-                distSqrPos.x = distSqr;
+                closestDistSqr = distSqr;
                 closestPoint = p2;
             }
 

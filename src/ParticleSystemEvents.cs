@@ -66,10 +66,9 @@ namespace Brivatia
         /// new particle.
         /// </summary>
         private NativeArray<UInt32> particleIds;
-        private ParticleSystemEvents.UpdateParticleCachesJob updateJob;
-        private ParticleSystemEvents.AssignParticleIdsJob assignIdsJob;
-        private ParticleSystemEvents.CheckForDyingParticlesJob
-            checkForDyingParticlesJob;
+        private UpdateParticleCachesJob updateJob;
+        private AssignParticleIdsJob assignIdsJob;
+        private CheckForDyingParticlesJob checkForDyingParticlesJob;
         private JobHandle particleJobHandle;
         private NativeArray<UInt32> maxIdContainerNativeArray;
         private List<ParticleCollisionEvent> particleCollisionEvents =
@@ -350,9 +349,8 @@ namespace Brivatia
                 // possible newly-born particles.
                 for (Int32 i = 0; i < jobData.count; ++i)
                 {
-                    var index = i;
                     var floats = jobData.customData2.w;
-                    Single uniqueId = floats[index];
+                    Single uniqueId = floats[i];
                     // Ids are stored as floats, so above 2^24 consecutive ids can round to the
                     // same value and the cast back to UInt32 no longer matches.
                     if (uniqueId == 0) // new particle!!
@@ -377,9 +375,9 @@ namespace Brivatia
                         var uIdToAssign = newMaxId++;
                         uniqueId = uIdToAssign;
                         particlesBorn.AddNoResize(uIdToAssign);
-                        particleIdsToIndices[uIdToAssign] = index;
+                        particleIdsToIndices[uIdToAssign] = i;
                     }
-                    floats[index] = uniqueId;
+                    floats[i] = uniqueId;
                 }
                 // Read back on the main thread in RefreshParticleInstanceData after the job
                 // completes.

@@ -193,10 +193,8 @@ namespace Brivatia
             blueNoiseDistributionJob.grid = this.grid;
 
             // Completed synchronously, so points is filled when this returns.
-            GenerateBlueNosieDistribution2DJob job = blueNoiseDistributionJob;
-            
             JobHandle handle = new JobHandle();
-            handle = job.Schedule(handle);
+            handle = blueNoiseDistributionJob.Schedule(handle);
             handle.Complete();
         }
     }
