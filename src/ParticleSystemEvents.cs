@@ -80,9 +80,9 @@ namespace Brivatia
         public ParticleSystem particleSystem { get; private set; }
         private void OnEnable()
         {
-            // 4. Check if this particle system had lost its ref. Perhaps
-            //    we should be regenerating caches if the reference is
-            //    lost.
+            // Check if this particle system had lost its ref. Perhaps
+            // we should be regenerating caches if the reference is
+            // lost.
             particleSystem = subjectParticleSystem;
             // A null subjectParticleSystem falls back to a ParticleSystem on this GameObject; if
             // neither exists no caches are created and every later native access must tolerate
@@ -93,7 +93,7 @@ namespace Brivatia
             }
             if (particleSystem != null)
             {
-                // 6. Create the particle birth / death tracking caches
+                // Create the particle birth / death tracking caches
                 if (this.particlesBornLastUpdate.IsCreated)
                 {
                     this.particlesBornLastUpdate.Dispose();
@@ -125,7 +125,7 @@ namespace Brivatia
                 // matching the zero custom data value that marks an unassigned particle.
                 particleIds =
                     new NativeArray<UInt32>(particleSystem.main.maxParticles, Allocator.Persistent, NativeArrayOptions.ClearMemory);
-                // 7. Create particle instances
+                // Create particle instances
                 if (this.particleInstances.IsCreated)
                 {
                     this.particleInstances.Dispose();
@@ -144,12 +144,12 @@ namespace Brivatia
                 // Seeding with the current counter keeps ids increasing across a disable/enable,
                 // so re-enabled tracking does not reissue ids already handed out.
                 this.maxIdContainerNativeArray[0] = this.currentUniqueParticleId;
-                // 8. Ensure particle system has custom data 2, whose w channel
-                //    holds the unique id of each particle.
+                // Ensure particle system has custom data 2, whose w channel
+                // holds the unique id of each particle.
                 this.particleSystem.AllocateCustomDataAttribute(ParticleSystemCustomData.Custom2);
-                // 9. Refresh particle instance array... if it shows as having particles
-                //    then we found some particles that might be alive and it sends the
-                //    events.
+                // Refresh particle instance array... if it shows as having particles
+                // then we found some particles that might be alive and it sends the
+                // events.
                 this.RefreshParticleInstanceData();
             }
         }
