@@ -152,7 +152,7 @@ namespace Brivatia
             PlaneFitJob job = new PlaneFitJob()
             {
                 InputSamplePoints = points,
-                InputTransform = transformPosition.pos,
+                InputPosition = transformPosition.pos,
                 TransformResult = transformResult,
             };
             JobHandle handle = default;
@@ -170,7 +170,7 @@ namespace Brivatia
         private struct PlaneFitJob : IJob
         {
             [ReadOnly] public NativeArray<float3> InputSamplePoints;
-            public float3 InputTransform;
+            public float3 InputPosition;
             [WriteOnly] public NativeArray<RigidTransform> TransformResult;
             
             public void Execute()
@@ -241,13 +241,13 @@ namespace Brivatia
                 
                 
                 float v2 = xx * yy - xy * xy;
-                float3 axisDiv2 = new float3(xy * yz - xz * yy, xy * xz - yz * xx, v2);
+                float3 axis2Div = new float3(xy * yz - xz * yy, xy * xz - yz * xx, v2);
                 float det2 = v2 * v2;
-                if(dot(adjY, axisDiv2) < 0.0)
+                if(dot(adjY, axis2Div) < 0.0)
                 {
                     det2 = -det2; // Ensure same sign between vector by inverting it
                 }
-                float3 finalVector = adjY + axisDiv2 * det2; // Invert if needed, and add the rest of the vectors
+                float3 finalVector = adjY + axis2Div * det2; // Invert if needed, and add the rest of the vectors
                 
                 // Invalid plane. Probably points are all on the same line.
                 float3 normal = math.normalize(finalVector);
@@ -260,7 +260,7 @@ namespace Brivatia
                 
                 BurstPlane plane = new BurstPlane(normal, centroid);
 
-                TransformResult[0] = plane.AlignOn(InputTransform);
+                TransformResult[0] = plane.AlignOn(InputPosition);
             }
         }
     }
